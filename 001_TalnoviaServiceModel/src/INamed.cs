@@ -1,0 +1,9 @@
+namespace Talnovia.ServiceModel;
+
+/// <summary>
+/// Adds a Name to an object
+/// </summary>
+public interface INamed
+{
+    string Name { get; }
+}

@@ -1,0 +1,9 @@
+namespace Talnovia.ServiceModel;
+
+//-----------------------------------------------
+// Handles a service request
+
+public interface IServiceRequestHandler
+{
+    object RequireLocal(IServiceRequest request);
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace Talnovia.ServiceModel;
+
+//---------------------------------
+// Some known attributes
+
+[Flags]
+public enum ImplmentFlags
+{
+    None = 0x00,
+    NoStore = 0x01,
+    Strict = 0x02,
+    Optional = 0x04,
+    Reference = 0x08,
+    Query = 0x18,
+    Child = 0x20,
+    TypeService = 0x40
+}
+
+[Flags]
+public enum RequireFlags
+{
+    None = 0x00,
+    New = 0x01,
+    Local = 0x02,
+    Required = 0x04,
+    Optional = 0x08,
+    Existing = 0x10
+}

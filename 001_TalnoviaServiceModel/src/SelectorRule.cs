@@ -1,0 +1,3 @@
+namespace Talnovia.ServiceModel;
+
+public delegate bool ObjectSelector(object obj);

@@ -1,0 +1,9 @@
+namespace Talnovia.ServiceModel;
+
+public enum ServiceMatchMode
+{
+    Default,
+    Strict,
+    Assignable,
+    Extension
+}

@@ -1,0 +1,3 @@
+namespace Talnovia.ServiceModel;
+
+public delegate bool ServiceRequestSelector(IContext context, IServiceRequest request);

@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Text;
+
+namespace Talnovia.ServiceModel
+{
+    public static class DiagnosticUtils
+    {
+        public static string FormatType(Type type, bool includeNamspace = false)
+        {
+            if (type == null)
+            {
+                return "ALL";
+            }
+            else
+            {
+                StringBuilder result = new StringBuilder();
+                FormatType(result, type, includeNamspace);
+                return result.ToString();
+            }
+        }
+
+        private static void FormatType(StringBuilder result, Type type, bool includeNamspace)
+        {
+            if (includeNamspace)
+            {
+                result.Append(type.Namespace).Append('.');
+            }
+
+            if (type.IsGenericType)
+            {
+                result.Append(type.GetGenericTypeDefinition().Name);
+                result.Append('<');
+
+                Type[] args = type.GetGenericArguments();
+                for (int i = 0; i < args.Length; i++)
+                {
+                    if (i > 0)
+                    {
+                        result.Append(',');
+                    }
+                    if (type.IsConstructedGenericType)
+                    {
+                        DiagnosticUtils.FormatType(result, args[i], includeNamspace);
+                    }
+                }
+                result.Append('>');
+            }
+            else
+            {
+                result.Append(type.Name);
+            }
+        }
+
+        internal static string FormatObject<TObj>(TObj obj) where TObj : class
+        {
+            Type type = obj.GetType();
+            return "[" + DiagnosticUtils.FormatType(type) + "]";
+        }
+    }
+}

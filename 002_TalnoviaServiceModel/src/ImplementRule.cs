@@ -1,0 +1,8 @@
+using System.Linq.Expressions;
+
+namespace Talnovia.ServiceModel
+{
+    public static class ImplementRule
+    {
+    }
+}

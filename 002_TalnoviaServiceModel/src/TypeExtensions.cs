@@ -1,0 +1,12 @@
+using System;
+
+namespace Talnovia.ServiceModel
+{
+    public static class TypeExtensions
+    {
+        public static IObjectContext<Type> Context(this Type type)
+        {
+            return ServiceManager.GloablContext.ForType(type);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talnovia.ServiceModel;
+
+public class UserContext : BaseContext
+{
+    public UserContext() : base(null)
+    {
+        
+    }
+}
