@@ -5,7 +5,7 @@ public interface IExtension
     void Bind(object instance);
 }
 
-public interface IExtension<TTarget> : IExtension, ITarget<TTarget>
+public interface IExtension<TTarget> : IExtension, IProvide<TTarget>
 {
     void Bind(TTarget instance);
 }

@@ -15,7 +15,17 @@ public enum ImplmentFlags
     Reference = 0x08,
     Query = 0x18,
     Child = 0x20,
-    TypeService = 0x40
+    TypeService = 0x40,
+    AdaptContext = 0x80,
+    ObjectContext = 0x100,
+    NotFactory = 0x200,
+    Reversed2 = 0x400,
+    ImplemenetTarget = 0x800,
+    Static = 0x1000,
+    Cache = 0x2000,
+    IsExtension = 0x4000,
+    Singleton = 0x8000,
+    Local = 0x10000
 }
 
 [Flags]
@@ -26,5 +36,6 @@ public enum RequireFlags
     Local = 0x02,
     Required = 0x04,
     Optional = 0x08,
-    Existing = 0x10
+    Existing = 0x10,
+    NotTarget = 0x20
 }

@@ -5,5 +5,7 @@ public enum ServiceMatchMode
     Default,
     Strict,
     Assignable,
-    Extension
+    Extension,
+    Similar,
+    Reversed
 }

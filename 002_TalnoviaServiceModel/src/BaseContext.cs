@@ -47,7 +47,7 @@ public class BaseContext : IContext
         }
 
         var ret = RequireAll(request).FirstOrDefault();
-        if (ret == null && request.MatchFlags(RequireFlags.ThrowsNotFound))
+        if (ret == null && request.MatchFlags(RequireFlags.Required))
             throw new ServiceNotFoundException(this, request.ServiceType);
 
         return Cache(request, ret); //cache null if not found
@@ -60,7 +60,7 @@ public class BaseContext : IContext
 
     protected IEnumerable<IServiceInfo> RequireExistings(IServiceRequest request)
     {
-        if (_services != null && !request.MatchFlags(RequireFlags.create))
+        if (_services != null && !request.MatchFlags(RequireFlags.New))
         {
             foreach (var kvp in _services.ToArray())
             {
@@ -131,7 +131,7 @@ public class BaseContext : IContext
                                         yield return svc;
                                 }
                             }
-                            else if (request.MatchFlags(RequireFlags.create) || rule.MatchFlags(ImplmentFlags.Shared))
+                            else if (request.MatchFlags(RequireFlags.New) || rule.MatchFlags(ImplmentFlags.NoStore))
                             {
                                 var ret = CreateInstance(request, rule);
                                 if (ret != null)
@@ -152,7 +152,7 @@ public class BaseContext : IContext
                                 ClearDisposed(info.Instance);
                                 if (info.Instance == null)
                                 {
-                                    if (!request.MatchFlags(RequireFlags.NotCreate))
+                                    if (!request.MatchFlags(RequireFlags.Existing))
                                         info.Instance = GetOrCreateInstance(request, rule);
                                     else
                                         info.Instance = rule.Instance;
@@ -173,7 +173,7 @@ public class BaseContext : IContext
 
     protected virtual IEnumerable<IServiceInfo> RequireParent(IServiceRequest request)
     {
-        if (!request.MatchFlags(RequireFlags.LocalOnly) && ParentContext != null)
+        if (!request.MatchFlags(RequireFlags.Local) && ParentContext != null)
         {
             foreach (var svc in ParentContext.RequireAll(request))
                 yield return svc;
@@ -279,9 +279,9 @@ public class BaseContext : IContext
     {
         if (info == null) return true;
         if(info.ServiceType == null) return false;
-        if(info.Source is IImplementRule rule && rule.MatchFlags(ImplmentFlags.Shared))
+        if(info.Source is IImplementRule rule && rule.MatchFlags(ImplmentFlags.NoStore))
             return false;
-        if(request.MatchFlags(RequireFlags.create))
+        if(request.MatchFlags(RequireFlags.New))
             return false;
         return true;
     }

@@ -61,7 +61,7 @@ public static class Context
 	public static ObjectContextBuilder<TObj> Extend<TObj>(Type objType) where TObj : class => Global.Extend<TObj>(objType);
 
 	public static ObjectContextBuilder<object> Extend(Expression<ObjectSelector> selector) =>
-		Global.Extend(typeof(object), selector);
+		Global.Extend<object>(typeof(object), selector);
 
 	public static ObjectContextBuilder<TObj> Extend<TObj>(Expression<ObjectSelector> selector) where TObj : class =>
 		Global.Extend<TObj>(typeof(TObj), selector);

@@ -31,9 +31,9 @@ public class GenericImplementRule : IImplementRule, IServiceSource
     {
         if (Debugger.IsAttached && ImplementType != null && ImplementType.GetCustomAttribute<DebugBreakAttribute>() != null)
             Debugger.Break();
-        if(request.MatchFlags(RequireFlags.create) && (Factory == null || MatchFlags(ImplmentFlags.NotFactory)))
+        if(request.MatchFlags(RequireFlags.New) && (Factory == null || MatchFlags(ImplmentFlags.NotFactory)))
             return false;
-        if(!request.MatchService(ServiceType, Flags.HasFlag(ImplmentFlags.Reversed2) ? ServiceMatchMode.Reversed : ServiceMatchMode.Normal))
+        if(!request.MatchService(ServiceType, Flags.HasFlag(ImplmentFlags.Reversed2) ? ServiceMatchMode.Reversed : ServiceMatchMode.Default))
             return false;
         if(MatchFlags(ImplmentFlags.ImplemenetTarget) && request.MatchFlags(RequireFlags.NotTarget))
             return false;

@@ -17,7 +17,7 @@ namespace Talnovia.ServiceModel
 
         #region MatchService
 
-        public bool MatchService(Type implementationType, ServiceMatchMode mode = ServiceMatchMode.Exactly)
+        public bool MatchService(Type implementationType, ServiceMatchMode mode = ServiceMatchMode.Strict)
         {
             return ServiceManager.IsMatch(ServiceType, implementationType, mode);
         }

@@ -1,4 +1,3 @@
-using Talnovia.ServiceModel.Implement;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -194,7 +193,7 @@ namespace Talnovia.ServiceModel
                         {
                             Type serviceImplType = extensionType.MakeGenericType(curType);
                             // A service can only be created in a global context.
-                            return ctx.CreateInstance(serviceImplType);
+                            return Context.CreateInstance(serviceImplType);
                         })
                         .Priority(priority)
                         .ProvideBy(extensionType);
@@ -207,7 +206,7 @@ namespace Talnovia.ServiceModel
                         {
                             Type serviceImplType = ServiceManager.CreateType(extensionType, typeServiceTarget, curType);
                             // A service can only be created in a global context.
-                            return ctx.CreateInstance(serviceImplType);
+                            return Context.CreateInstance(serviceImplType);
                         })
                         .Priority(priority)
                         .ProvideBy(extensionType);

@@ -81,7 +81,7 @@ public struct ObjectContextBuilder<TObj>(IContext ctx, Type targetType) where TO
 	{
 		var rule = CreateRule(null);
 		
-		rule.Flags |= ImplmentFlags.Cache | ImplmentFlags.Instance;
+		rule.Flags |= ImplmentFlags.Cache | ImplmentFlags.AdaptContext;
 		rule.Factory = new ServiceFactory<object>((ctx, req) => selector(((IObjectContext<TObj>)ctx).Target));
 		
 		_ctx.Implement(rule);
@@ -116,7 +116,7 @@ public readonly struct RuleBuilder<TObj, TService>(GenericImplementRule rule)
 
 	public RuleBuilder<TObj, TService> Strict()
 	{
-		rule.Flags |= ImplmentFlags.StrictService;
+		rule.Flags |= ImplmentFlags.Strict;
 
 		return this;
 	}
@@ -208,7 +208,7 @@ public readonly struct RuleBuilder<TObj, TService>(GenericImplementRule rule)
 		}
 
 		rule.Factory = (ctx, req) => selector(((IObjectContext<TObj>)ctx).Target);
-		rule.Flags  |= ImplmentFlags.Cache | ImplmentFlags.Instance;
+		rule.Flags  |= ImplmentFlags.Cache | ImplmentFlags.AdaptContext;
 	}
 
 	public RuleBuilder<TObj, TService> Use<TImpl>()

@@ -53,7 +53,7 @@ public class ObjectContext<TObj> : BaseContext, IObjectContext<TObj> where TObj 
     
     protected IEnumerable<IServiceInfo> RequireTarget(IServiceRequest request)
     {
-        if (!request.MatchFlags(RequireFlags.create))
+        if (!request.MatchFlags(RequireFlags.New))
         {
             if (request.MatchService(Target.GetType()))
             {

@@ -13,7 +13,7 @@ namespace Talnovia.ServiceModel
         {
             foreach (object obj in source)
             {
-                if (obj.TryRequire(out T result, RequireFlags.IgnoreOnFail))
+                if (obj.TryRequire(out T result, RequireFlags.Optional))
                 {
                     yield return result;
                 }
@@ -38,7 +38,7 @@ namespace Talnovia.ServiceModel
             }
 
             // For extensions and services
-            return ServiceManager.GloablContext.ForObject(obj).HasService(ServiceRequest.Create(type, RequireFlags.Default));
+            return ServiceManager.GloablContext.ForObject(obj).HasService(ServiceRequest.Create(type, RequireFlags.None));
         }
 
         public static bool Is(this object obj, Type[] types)
@@ -65,7 +65,7 @@ namespace Talnovia.ServiceModel
         /// <param name="obj">The object to distinguish.</param>
         /// <param name="flags">Specifying how to retrieve the service.</param>
         /// <returns>The service object.</returns>
-        public static T Require<T>(this object obj, RequireFlags flags = RequireFlags.Default)
+        public static T Require<T>(this object obj, RequireFlags flags = RequireFlags.None)
         {
             return (T)obj.Require(typeof(T), flags);
         }
@@ -78,7 +78,7 @@ namespace Talnovia.ServiceModel
         /// <param name="flags">Specifying how to retrieve the service.</param>
         /// <returns>The service object.
         /// Service providing implemention info can be retrieved from <see cref="IServicedObject.ProvidingService"/></returns>
-        public static object Require(this object obj, Type serviceType, RequireFlags flags = RequireFlags.Default)
+        public static object Require(this object obj, Type serviceType, RequireFlags flags = RequireFlags.None)
         {
             if (obj == null)
             {
@@ -104,7 +104,7 @@ namespace Talnovia.ServiceModel
         /// <param name="result">The service(class).</param>
         /// <param name="flags">Specifying how to retrieve the service.</param>
         /// <returns>The service object.</returns>
-        public static bool TryRequire<TService>(this object obj, out TService result, RequireFlags flags = RequireFlags.IgnoreOnFail) where TService : class
+        public static bool TryRequire<TService>(this object obj, out TService result, RequireFlags flags = RequireFlags.Optional) where TService : class
         {
             if (obj is TService cache)
             {
@@ -120,7 +120,7 @@ namespace Talnovia.ServiceModel
 
         }
 
-        public static TService RequireOrImplement<TService>(this object obj, Func<TService> factory, RequireFlags flags = RequireFlags.Default) where TService : class
+        public static TService RequireOrImplement<TService>(this object obj, Func<TService> factory, RequireFlags flags = RequireFlags.None) where TService : class
         {
             if (obj is TService svc)
             {

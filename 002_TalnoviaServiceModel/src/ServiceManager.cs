@@ -37,7 +37,7 @@ namespace Talnovia.ServiceModel
             switch (mode)
             {
                 case ServiceMatchMode.Default:
-                case ServiceMatchMode.Identity:
+                case ServiceMatchMode.Assignable:
                     if (serviceType == null || implementationType == null)
                     {
                         return true;
@@ -46,7 +46,7 @@ namespace Talnovia.ServiceModel
                     {
                         return serviceType.IsAssignableFrom(implementationType);
                     }
-                case ServiceMatchMode.Equal:
+                case ServiceMatchMode.Strict:
                     return serviceType == implementationType;
                 case ServiceMatchMode.Similar:
                     throw new NotSupportedException();
@@ -150,14 +150,14 @@ namespace Talnovia.ServiceModel
                 return true;
             }
 
-            return type.GetCustomAttributes<ServiceAttribute>(true).Any(a => a.Usage == ServiceUsage.LocalOnly);
+            return type.GetCustomAttributes<ServiceAttribute>(true).Any(a => a.Usage == ServiceUsage.Local);
         }
 
         public static bool IsGlobalService(Type type)
         {
             if (IsService(type))
             {
-                return type.GetCustomAttributes<ServiceAttribute>(true).Any(a => a.Usage == ServiceUsage.GlobalOnly);
+                return type.GetCustomAttributes<ServiceAttribute>(true).Any(a => a.Usage == ServiceUsage.Global);
             }
             return false;
         }
@@ -259,7 +259,7 @@ namespace Talnovia.ServiceModel
                 return attrExt.Usage;
             }
 
-            return ServiceUsage.Default;
+            return ServiceUsage.None;
         }
 
         public static IEnumerable<Type> EnumTypes(Type type, bool includeSelf, bool includeClass, bool includeInterfaces)

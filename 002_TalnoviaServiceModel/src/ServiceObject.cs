@@ -84,7 +84,7 @@ namespace Talnovia.ServiceModel
                     extInstance.Bind(target);
                     return extInstance;
                 },
-                Flags = ImplmentFlags.Adaptive
+                Flags = ImplmentFlags.AdaptContext
             });
         }
 

@@ -15,18 +15,18 @@ namespace Talnovia.ServiceModel
         /// <param name="provider">The service provider.</param>
         /// <param name="flags">Specifying how to retrieve the service.</param>
         /// <returns>The service object.</returns>
-        public static TService Require<TService>(this IServiceProvider provider, RequireFlags flags = RequireFlags.Default)
+        public static TService Require<TService>(this IServiceProvider provider, RequireFlags flags = RequireFlags.None)
              where TService : class
         {
             return (TService)provider.Require(typeof(TService), flags);
         }
 
-        public static TResult Require<TResult>(this IServiceProvider provider, Type serviceType, RequireFlags flags = RequireFlags.Default)
+        public static TResult Require<TResult>(this IServiceProvider provider, Type serviceType, RequireFlags flags = RequireFlags.None)
         {
             return (TResult)provider.Require(serviceType, flags);
         }
 
-        public static object Require(this IServiceProvider provider, Type serviceType, RequireFlags flags = RequireFlags.Default)
+        public static object Require(this IServiceProvider provider, Type serviceType, RequireFlags flags = RequireFlags.None)
         {
             return provider.Require(ServiceRequest.Create(serviceType, flags))?.Instance;
         }
@@ -38,7 +38,7 @@ namespace Talnovia.ServiceModel
         /// <param name="result">The service object returned.</param>
         /// <param name="flags">Specifying how to retrieve the service.</param>
         /// <returns>The service object.</returns>
-        public static bool TryRequire<TService>(this IServiceProvider provider, out TService result, RequireFlags flags = RequireFlags.IgnoreOnFail)
+        public static bool TryRequire<TService>(this IServiceProvider provider, out TService result, RequireFlags flags = RequireFlags.Optional)
             where TService : class
         {
             result = provider.Require<TService>(flags);
@@ -47,7 +47,7 @@ namespace Talnovia.ServiceModel
 
         public static object RequireNew(this IServiceProvider provider, Type serviceType)
         {
-            return provider.Require(serviceType, RequireFlags.NewInstance);
+            return provider.Require(serviceType, RequireFlags.New);
         }
 
         public static TService RequireNew<TService>(this IServiceProvider provider)
@@ -56,7 +56,7 @@ namespace Talnovia.ServiceModel
             return (TService)provider.RequireNew(typeof(TService));
         }
 
-        public static IEnumerable<TService> RequireAll<TService>(this IServiceProvider provider, RequireFlags flags = RequireFlags.IgnoreOnFail)
+        public static IEnumerable<TService> RequireAll<TService>(this IServiceProvider provider, RequireFlags flags = RequireFlags.Optional)
             where TService : class
         {
             return provider.RequireAll(ServiceRequest.Create(typeof(TService), flags))
