@@ -24,11 +24,6 @@ public class CatalogObject(ICatalog container) : ICatalogObject
 	{
 		var hc = 0;
 
-		if (Instance != null)
-		{
-			hc ^= Instance.GetHashCode();
-		}
-
 		if (Name != null)
 		{
 			hc ^= Name.GetHashCode();

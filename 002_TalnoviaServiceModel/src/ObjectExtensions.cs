@@ -38,7 +38,7 @@ namespace Talnovia.ServiceModel
             }
 
             // For extensions and services
-            return ServiceManager.GloablContext.ForObject(obj).HasService(ServiceRequest.Create(type, RequireFlags.None));
+            return ServiceModel.Context.Global.ForObject(obj).HasService(ServiceRequest.Create(type, RequireFlags.None));
         }
 
         public static bool Is(this object obj, Type[] types)
@@ -160,7 +160,7 @@ namespace Talnovia.ServiceModel
 
             if (value is Type type)
             {
-                return ServiceManager.GloablContext.ForType(type);
+                return ServiceModel.Context.Global.ForType(type);
             }
 
             // For global services.
@@ -173,11 +173,11 @@ namespace Talnovia.ServiceModel
 
             if (value.GetType().IsValueType)
             {
-                return ServiceManager.GloablContext.ForType(value.GetType());
+                return ServiceModel.Context.Global.ForType(value.GetType());
             }
             else
             {
-                return ServiceManager.GloablContext.ForObject(value);
+                return ServiceModel.Context.Global.ForObject(value);
             }
         }
     }

@@ -3,7 +3,7 @@ namespace Talnovia.ServiceModel;
 public readonly struct ServiceBuilder<TService>(IContext context, Type serviceType)
 	where TService : class, ICatalogable
 {
-	private ICatalog Catalog => ServiceManager.GloablContext.CatalogFor(_serviceType);
+	private ICatalog Catalog => Context.Global.CatalogFor(_serviceType);
 
 	private readonly IContext _context     = context;
 	private readonly Type     _serviceType = serviceType;

@@ -310,7 +310,7 @@ namespace Talnovia.ServiceModel
         {
             if (obj is IServiceObject svc && svc.LocalContext != null)
             {
-                if (replace || svc.LocalContext.ParentContext == null || svc.LocalContext.ParentContext == GloablContext)
+                if (replace || svc.LocalContext.ParentContext == null || svc.LocalContext.ParentContext == Context.Global)
                 {
                     svc.LocalContext.ParentContext = value;
                 }

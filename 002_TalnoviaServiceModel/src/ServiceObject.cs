@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace Talnovia.ServiceModel
 {
     public abstract class ServiceObject : IServiceObject
-                                        , IServiceRequestHandler
+                                        , IServiceRequestHandler, IDisposable2
     {
         private IObjectContext _context;
         private Boolean _isDisposed;

@@ -6,7 +6,7 @@ namespace Talnovia.ServiceModel
     {
         public static IObjectContext<Type> Context(this Type type)
         {
-            return ServiceManager.GloablContext.ForType(type);
+            return ServiceModel.Context.Global.ForType(type);
         }
     }
 }
