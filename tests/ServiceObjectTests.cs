@@ -11,6 +11,13 @@ public class ServiceObjectTests
 
 	public class Spelling : Extension<Document> { }
 
+	public interface IIndex { }
+	public class Index : IIndex { }
+	public class Catalogue : ServiceObject
+	{
+		public Catalogue() => Implement<IIndex>(() => new Index());
+	}
+
 	public interface IPrinter { }
 	public class Printer : ServiceObject, IPrinter { }
 
@@ -23,6 +30,16 @@ public class ServiceObjectTests
 
 		Assert.NotNull(spelling);
 		Assert.Same(doc, spelling.Instance);
+	}
+
+	[Fact]
+	public void Protected_Implement_gives_a_local_service()
+	{
+		var catalogue = new Catalogue();
+
+		Assert.IsType<Index>(catalogue.Require<IIndex>());
+		Assert.Same(catalogue.Require<IIndex>(), catalogue.Require<IIndex>());
+		Assert.Null(Context.Require<IIndex>());
 	}
 
 	[Fact]

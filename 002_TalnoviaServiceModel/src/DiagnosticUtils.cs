@@ -29,7 +29,7 @@ namespace Talnovia.ServiceModel
 
             if (type.IsGenericType)
             {
-                result.Append(type.GetGenericTypeDefinition().Name);
+                result.Append(type.GetGenericTypeDefinition().Name.Split('`')[0]);
                 result.Append('<');
 
                 Type[] args = type.GetGenericArguments();

@@ -44,7 +44,9 @@ namespace Talnovia.ServiceModel
                     }
                     else
                     {
-                        return serviceType.IsAssignableFrom(implementationType);
+                        return implementationType.ContainsGenericParameters
+                            ? serviceType.IsAssignableFromGeneric(implementationType)
+                            : serviceType.IsAssignableFrom(implementationType);
                     }
                 case ServiceMatchMode.Strict:
                     return serviceType == implementationType;
