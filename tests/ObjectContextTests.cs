@@ -17,6 +17,10 @@ public class ObjectContextTests
 	public class Vehicle { }
 	public class Truck : Vehicle { }
 
+	public class Order { public int Number { get; init; } }
+	public class Page { }
+	public class Footer : Extension<Page> { }
+
 	[Fact]
 	public void Object_context_gives_what_was_implemented_for_that_object()
 	{
@@ -53,5 +57,16 @@ public class ObjectContextTests
 
 		Assert.NotNull(typeof(Truck).Context().Require<IWheel>());
 		Assert.Null(typeof(Bike).Context().Require<IWheel>());
+	}
+
+	[Fact]
+	public void Is_sees_what_extension_rules_give_the_object()
+	{
+		Context.Extend<Order>().Implement<IOwner>().Use(o => new Owner()).When(o => o.Number > 10);
+		Context.ExtendBy(typeof(Footer));
+
+		Assert.True(new Order { Number = 42 }.Is<IOwner>());
+		Assert.False(new Order { Number = 3 }.Is<IOwner>());
+		Assert.True(new Page().Is<Footer>());
 	}
 }

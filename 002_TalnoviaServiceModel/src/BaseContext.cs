@@ -186,8 +186,7 @@ public class BaseContext : IContext
     
     public bool HasService(IServiceRequest request)
     {
-        if (_rules == null) return false;
-        return _rules.Any(a => IsMatch(a, request));
+        return Rules().Any(a => IsMatch(a, request));
     }
     
     public virtual IEnumerable<IServiceInfo> LocalServices()
