@@ -144,6 +144,7 @@ public class GlobalContextTests
 
 		context.DisposeService(hourglass);
 		Assert.True(hourglass.IsDisposed);
+		Assert.Null(context.Require<IHourglass>());
 
 		context.Reset();
 		Assert.Empty(context.Rules());

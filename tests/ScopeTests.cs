@@ -45,4 +45,30 @@ public class ScopeTests
 			Assert.NotNull(Context.Require<ISink>());
 		}
 	}
+
+	[Fact]
+	public void Each_thread_sees_its_own_scope()
+	{
+		var entered = new ManualResetEventSlim();
+		var checkedScope = new ManualResetEventSlim();
+		using (Context.NewScope())
+		{
+			var mine = Context.Current;
+			var other = new Thread(() =>
+			{
+				using (Context.NewScope())
+				{
+					entered.Set();
+					checkedScope.Wait();
+				}
+			}) { IsBackground = true };
+			other.Start();
+			entered.Wait();
+			Assert.Same(mine, Context.Current);
+			checkedScope.Set();
+			other.Join();
+			Assert.Same(mine, Context.Current);
+		}
+		Assert.Same(Context.Global, Context.Current);
+	}
 }

@@ -20,6 +20,8 @@ public class ServiceManagerTests
 	public class Base { }
 	public class Middle : Base { }
 	public class Leaf : Middle { }
+	public class Box<T> { }
+	public class IntBox : Box<int> { }
 
 	[Fact]
 	public void Name_comes_from_the_argument_attribute_INamed_or_type()
@@ -53,6 +55,8 @@ public class ServiceManagerTests
 		Assert.Equal(0, ServiceManager.TypeDistance(typeof(Leaf), typeof(Leaf)));
 		Assert.Equal(2, ServiceManager.TypeDistance(typeof(Leaf), typeof(Base)));
 		Assert.Equal(0, ServiceManager.TypeDistance(typeof(Labelled), typeof(INamed)));
+		Assert.Equal(0, ServiceManager.TypeDistance(typeof(Box<int>), typeof(Box<int>)));
+		Assert.Equal(1, ServiceManager.TypeDistance(typeof(IntBox), typeof(Box<>)));
 	}
 
 	[Fact]

@@ -8,9 +8,11 @@ public class BaseContext : IContext
     private HashSet<IImplementRule> _rulesEvalStack;
 
     private IContext _parentContext;
+    private readonly string _name;
 
     public BaseContext(String name = null)
     {
+        _name = name;
         if (this is not IGlobalContext)
         {
             ParentContext = Context.Current;  
@@ -237,7 +239,7 @@ public class BaseContext : IContext
             !ServiceManager.IsAssignableFromGeneric(request.ServiceType, value.GetType()))
             return null;
 
-        if (rule.MatchFlags(ImplmentFlags.ObjectContext))
+        if (value != null && rule.MatchFlags(ImplmentFlags.ObjectContext))
         {
             value.Context().ParentContext = this;
         }
@@ -343,6 +345,8 @@ public class BaseContext : IContext
         {
             (ss.Value.Value.Instance as IDisposable)?.Dispose();
             _services.Remove(ss.Value.Key);
+            InvalidateCache();
+            if (ss.Value.Key.Instance == instance) ss.Value.Key.ClearInstance();
         }
     }
     public void Dispose()
@@ -369,6 +373,6 @@ public class BaseContext : IContext
         return "Context '" + Name + "'";
     }
 
-    public virtual string Name => GetType().Name;
+    public virtual string Name => _name ?? GetType().Name;
     #endregion
 }

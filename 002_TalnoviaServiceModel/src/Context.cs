@@ -1,3 +1,4 @@
+using System.Collections.Immutable;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
@@ -7,15 +8,16 @@ public static class Context
 {
 	static Context()
 	{
-		Stack = [ ];
 		Global.InitServices();
 	}
 
-	private static Stack<IContext> Stack { get; }
+	private static readonly AsyncLocal<ImmutableStack<IContext>> _stack = new();
+
+	private static ImmutableStack<IContext> Stack => _stack.Value ?? ImmutableStack<IContext>.Empty;
 
 	public static ContextScope NewScope() => new(new UserContext());
 
-	public static IContext Current => Stack.Count == 0 ? Global : Stack.Peek();
+	public static IContext Current => Stack.IsEmpty ? Global : Stack.Peek();
 
 	public static void Enter(IContext context)
 	{
@@ -24,7 +26,7 @@ public static class Context
 		context.ParentContext = Current;
 		context.InitServices();
 		
-		Stack.Push(context);
+		_stack.Value = Stack.Push(context);
 	}
 
 	public static void Exit(IContext context)
@@ -33,7 +35,7 @@ public static class Context
 
 		context.ParentContext = null;
 		
-		Stack.Pop();
+		_stack.Value = Stack.Pop();
 	}
 
 	public static ServiceBuilder<T> ForService<T>() where T : class, IService, ICatalogable => Current.ForService<T>();

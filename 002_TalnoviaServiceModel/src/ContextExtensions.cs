@@ -81,7 +81,7 @@ public static class ContextExtensions
     public static TService RequireOrImplement<TService>(this IContext ctx, Func<TService> factory, RequireFlags flags = RequireFlags.None) where TService : class
     {
         TService ret; 
-        if(!ctx.TryRequire<TService>(out ret, RequireFlags.NotTarget))
+        if(!ctx.TryRequire<TService>(out ret, flags | RequireFlags.NotTarget))
         {
             ret = factory();
             ctx.Implement<TService>(ret);

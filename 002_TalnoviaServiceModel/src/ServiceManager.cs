@@ -108,7 +108,7 @@ namespace Talnovia.ServiceModel
                 baseType = baseType.GetGenericTypeDefinition();
             }
 
-            while (curType != null && curType != baseType)
+            while (curType != null && (curType.IsGenericType ? curType.GetGenericTypeDefinition() : curType) != baseType)
             {
                 if (curType.IsGenericType)
                 {
@@ -238,7 +238,7 @@ namespace Talnovia.ServiceModel
                     {
                         if (type.GetGenericTypeDefinition() == targetGeneric)
                         {
-                            Type genericArg = genericParameter.GetGenericArguments()[0];
+                            Type genericArg = type.GetGenericArguments()[0];
                             return serviceType.MakeGenericType(genericArg);
                         }
                     }
