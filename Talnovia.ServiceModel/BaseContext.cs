@@ -124,7 +124,7 @@ public class BaseContext : IContext
                         {
                             _rulesEvalStack.Add(rule);
 
-                            if (rule.MatchFlags(ImplmentFlags.AdaptContext))
+                            if (rule.MatchFlags(ImplementFlags.AdaptContext))
                             {
                                 var ret = GetOrCreateInstance(request, rule);
                                 if (ret != null)
@@ -133,7 +133,7 @@ public class BaseContext : IContext
                                         yield return svc;
                                 }
                             }
-                            else if (request.MatchFlags(RequireFlags.New) || rule.MatchFlags(ImplmentFlags.NoStore))
+                            else if (request.MatchFlags(RequireFlags.New) || rule.MatchFlags(ImplementFlags.NoStore))
                             {
                                 var ret = CreateInstance(request, rule);
                                 if (ret != null)
@@ -146,8 +146,8 @@ public class BaseContext : IContext
                                     };
                             }
                             else
-                            // according to the logic of MatchFlags(ImplmentFlags.AdaptContext) beside, 
-                            // this part could not be reached when the ImplmentFlags.AdaptContext is true
+                            // according to the logic of MatchFlags(ImplementFlags.AdaptContext) beside, 
+                            // this part could not be reached when the ImplementFlags.AdaptContext is true
                             {
                                 var info = GetServiceInfo(rule);
                     
@@ -235,11 +235,11 @@ public class BaseContext : IContext
     protected virtual object CreateInstance(IServiceRequest request, IImplementRule rule)
     {
         var value = rule.CreateInstance(this, request);
-        if (value != null && !rule.MatchFlags(ImplmentFlags.AdaptContext) &&
+        if (value != null && !rule.MatchFlags(ImplementFlags.AdaptContext) &&
             !ServiceManager.IsAssignableFromGeneric(request.ServiceType, value.GetType()))
             return null;
 
-        if (value != null && rule.MatchFlags(ImplmentFlags.ObjectContext))
+        if (value != null && rule.MatchFlags(ImplementFlags.ObjectContext))
         {
             value.Context().ParentContext = this;
         }
@@ -280,7 +280,7 @@ public class BaseContext : IContext
     {
         if (info == null) return true;
         if(info.ServiceType == null) return false;
-        if(info.Source is IImplementRule rule && rule.MatchFlags(ImplmentFlags.NoStore))
+        if(info.Source is IImplementRule rule && rule.MatchFlags(ImplementFlags.NoStore))
             return false;
         if(request.MatchFlags(RequireFlags.New))
             return false;

@@ -57,7 +57,7 @@ public static class ContextExtensions
             ServiceType = serviceType,
             Instance = instance,
             TargetType = typeof(object),
-            Flags = ImplmentFlags.NotFactory
+            Flags = ImplementFlags.NotFactory
         });
     }
 

@@ -6,7 +6,7 @@ namespace Talnovia.ServiceModel
 {
     public static class DiagnosticUtils
     {
-        public static string FormatType(Type type, bool includeNamspace = false)
+        public static string FormatType(Type type, bool includeNamespace = false)
         {
             if (type == null)
             {
@@ -15,14 +15,14 @@ namespace Talnovia.ServiceModel
             else
             {
                 StringBuilder result = new StringBuilder();
-                FormatType(result, type, includeNamspace);
+                FormatType(result, type, includeNamespace);
                 return result.ToString();
             }
         }
 
-        private static void FormatType(StringBuilder result, Type type, bool includeNamspace)
+        private static void FormatType(StringBuilder result, Type type, bool includeNamespace)
         {
-            if (includeNamspace)
+            if (includeNamespace)
             {
                 result.Append(type.Namespace).Append('.');
             }
@@ -41,7 +41,7 @@ namespace Talnovia.ServiceModel
                     }
                     if (type.IsConstructedGenericType)
                     {
-                        DiagnosticUtils.FormatType(result, args[i], includeNamspace);
+                        DiagnosticUtils.FormatType(result, args[i], includeNamespace);
                     }
                 }
                 result.Append('>');

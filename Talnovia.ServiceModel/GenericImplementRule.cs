@@ -17,7 +17,7 @@ public class GenericImplementRule : IImplementRule, IServiceSource
     
     public Type ImplementType { get; set; }
 
-    public ImplmentFlags Flags { get; set; }
+    public ImplementFlags Flags { get; set; }
     
     public string Name { get; set; }
     
@@ -31,11 +31,11 @@ public class GenericImplementRule : IImplementRule, IServiceSource
     {
         if (Debugger.IsAttached && ImplementType != null && ImplementType.GetCustomAttribute<DebugBreakAttribute>() != null)
             Debugger.Break();
-        if(request.MatchFlags(RequireFlags.New) && (Factory == null || MatchFlags(ImplmentFlags.NotFactory)))
+        if(request.MatchFlags(RequireFlags.New) && (Factory == null || MatchFlags(ImplementFlags.NotFactory)))
             return false;
-        if(!request.MatchService(ServiceType, Flags.HasFlag(ImplmentFlags.Reversed2) ? ServiceMatchMode.Reversed : ServiceMatchMode.Default))
+        if(!request.MatchService(ServiceType, Flags.HasFlag(ImplementFlags.Reversed) ? ServiceMatchMode.Reversed : ServiceMatchMode.Default))
             return false;
-        if(MatchFlags(ImplmentFlags.ImplemenetTarget) && request.MatchFlags(RequireFlags.NotTarget))
+        if(MatchFlags(ImplementFlags.ImplementTarget) && request.MatchFlags(RequireFlags.NotTarget))
             return false;
         if(Selector != null && !Selector(context, request))
             return false;
@@ -58,7 +58,7 @@ public class GenericImplementRule : IImplementRule, IServiceSource
         return Priority;
     }
 
-    public bool MatchFlags(ImplmentFlags flags)
+    public bool MatchFlags(ImplementFlags flags)
     {
         return (Flags & flags) == flags;
     }
@@ -77,7 +77,7 @@ public class GenericImplementRule : IImplementRule, IServiceSource
             builder.Append(" target ANY");
         else
             builder.Append(" target '").Append(DiagnosticUtils.FormatType(TargetType)).Append("'");
-        if (Flags != ImplmentFlags.None)
+        if (Flags != ImplementFlags.None)
             builder.Append(" ").Append(Flags);
         return builder.ToString();
     }

@@ -10,13 +10,13 @@ public class GlobalContext : BaseContext, IGlobalContext
     public static readonly GlobalContext Instance = new GlobalContext();
 
     private readonly ConditionalWeakTable<object, IContext> _contextTable;
-    private readonly Dictionary<Expression<ObjectSelector>, ObjectContexInfo> _objectContexts;
+    private readonly Dictionary<Expression<ObjectSelector>, ObjectContextInfo> _objectContexts;
 
     private GlobalContext() : base(null)
     {
         _contextTable = new ConditionalWeakTable<object, IContext>();
-        _objectContexts = new Dictionary<Expression<ObjectSelector>, ObjectContexInfo>();
-        ServiceManager.GloablContext = this;
+        _objectContexts = new Dictionary<Expression<ObjectSelector>, ObjectContextInfo>();
+        ServiceManager.GlobalContext = this;
     }
     
     public override void InitServices()
@@ -58,7 +58,7 @@ public class GlobalContext : BaseContext, IGlobalContext
         if (selector == null) throw new ArgumentNullException("selector");
         if (!_objectContexts.TryGetValue(selector, out var info))
         {
-            info = new ObjectContexInfo { 
+            info = new ObjectContextInfo { 
                 Context = new BaseContext($"Selector: {selector}"), 
                 Selector = selector.Compile() 
             };
@@ -77,7 +77,7 @@ public class GlobalContext : BaseContext, IGlobalContext
     public override string Name => "Global";
     
     #region Info Class
-    internal class ObjectContexInfo
+    internal class ObjectContextInfo
     {
         public ObjectSelector Selector { get; internal set; }
 

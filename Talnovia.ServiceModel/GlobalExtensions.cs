@@ -235,7 +235,7 @@ namespace Talnovia.ServiceModel
                         var ext = (IExtension)Context.CreateInstance(ServiceManager.CreateGenericService(extensionType, targetType, instance.GetType()));
                         ext.Bind(instance);
                         return ext;
-                    }).ProvideBy(extensionType).FlagAs(ImplmentFlags.IsExtension);
+                    }).ProvideBy(extensionType).FlagAs(ImplementFlags.IsExtension);
                 applied = true;
             }
 
@@ -250,7 +250,7 @@ namespace Talnovia.ServiceModel
                             .Implement(extensionType)
                             .Use(instance => Context.CreateInstance(ServiceManager.CreateGenericService(extensionType, cArgs[0].ParameterType, instance.GetType()), instance))
                             .ProvideBy(extensionType)
-                            .FlagAs(ImplmentFlags.IsExtension);
+                            .FlagAs(ImplementFlags.IsExtension);
                         applied = true;
                         break;
                     }

@@ -14,6 +14,6 @@ public interface IImplementRule : IServiceSource
     object Instance     { get; }
     void   ClearInstance();
     object CreateInstance(IContext context, IServiceRequest request);
-    bool   MatchFlags(ImplmentFlags flags);
+    bool   MatchFlags(ImplementFlags flags);
     int    PriorityFor(object       target);
 }

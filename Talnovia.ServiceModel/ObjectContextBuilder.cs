@@ -6,8 +6,8 @@ public struct ObjectContextBuilder<TObj>(IContext ctx, Type targetType) where TO
 {
 	private readonly IContext     _ctx = ctx;
 	private          Type         _targetType = targetType;
-	private          ImplmentFlags _defaultFlags =
-		typeof(TObj) == typeof(Type) ? ImplmentFlags.Static : 0;
+	private          ImplementFlags _defaultFlags =
+		typeof(TObj) == typeof(Type) ? ImplementFlags.Static : 0;
 
 	public ObjectContextBuilder(IContext ctx): this(ctx, typeof(TObj))
 	{
@@ -27,7 +27,7 @@ public struct ObjectContextBuilder<TObj>(IContext ctx, Type targetType) where TO
 		return this;
 	}
 
-	public ObjectContextBuilder<TObj> FlagAs(ImplmentFlags flag)
+	public ObjectContextBuilder<TObj> FlagAs(ImplementFlags flag)
 	{
 		_defaultFlags |= flag;
 
@@ -81,7 +81,7 @@ public struct ObjectContextBuilder<TObj>(IContext ctx, Type targetType) where TO
 	{
 		var rule = CreateRule(null);
 		
-		rule.Flags |= ImplmentFlags.Cache | ImplmentFlags.AdaptContext;
+		rule.Flags |= ImplementFlags.Cache | ImplementFlags.AdaptContext;
 		rule.Factory = new ServiceFactory<object>((ctx, req) => selector(((IObjectContext<TObj>)ctx).Target));
 		
 		_ctx.Implement(rule);
@@ -107,7 +107,7 @@ public readonly struct RuleBuilder<TObj, TService>(GenericImplementRule rule)
 		return this;
 	}
 
-	public RuleBuilder<TObj, TService> FlagAs(ImplmentFlags flag)
+	public RuleBuilder<TObj, TService> FlagAs(ImplementFlags flag)
 	{
 		rule.Flags |= flag;
 
@@ -116,21 +116,21 @@ public readonly struct RuleBuilder<TObj, TService>(GenericImplementRule rule)
 
 	public RuleBuilder<TObj, TService> Strict()
 	{
-		rule.Flags |= ImplmentFlags.Strict;
+		rule.Flags |= ImplementFlags.Strict;
 
 		return this;
 	}
 
 	public RuleBuilder<TObj, TService> NoStore()
 	{
-		rule.Flags |= ImplmentFlags.NoStore;
+		rule.Flags |= ImplementFlags.NoStore;
 
 		return this;
 	}
 
 	public RuleBuilder<TObj, TService> Optional()
 	{
-		rule.Flags |= ImplmentFlags.Optional;
+		rule.Flags |= ImplementFlags.Optional;
 
 		return this;
 	}
@@ -208,7 +208,7 @@ public readonly struct RuleBuilder<TObj, TService>(GenericImplementRule rule)
 		}
 
 		rule.Factory = (ctx, req) => selector(((IObjectContext<TObj>)ctx).Target);
-		rule.Flags  |= ImplmentFlags.Cache | ImplmentFlags.AdaptContext;
+		rule.Flags  |= ImplementFlags.Cache | ImplementFlags.AdaptContext;
 	}
 
 	public RuleBuilder<TObj, TService> Use<TImpl>()
@@ -259,7 +259,7 @@ public readonly struct RuleBuilder<TObj, TService>(GenericImplementRule rule)
 		}
 
 		rule.Instance =  instance;
-		rule.Flags    |= ImplmentFlags.Cache;
+		rule.Flags    |= ImplementFlags.Cache;
 
 		return this;
 	}

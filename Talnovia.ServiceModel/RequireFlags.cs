@@ -6,7 +6,7 @@ namespace Talnovia.ServiceModel;
 // Some known attributes
 
 [Flags]
-public enum ImplmentFlags
+public enum ImplementFlags
 {
     None = 0x00,
     NoStore = 0x01,
@@ -19,8 +19,8 @@ public enum ImplmentFlags
     AdaptContext = 0x80,
     ObjectContext = 0x100,
     NotFactory = 0x200,
-    Reversed2 = 0x400,
-    ImplemenetTarget = 0x800,
+    Reversed = 0x400,
+    ImplementTarget = 0x800,
     Static = 0x1000,
     Cache = 0x2000,
     IsExtension = 0x4000,

@@ -319,6 +319,6 @@ namespace Talnovia.ServiceModel
             }
         }
 
-        public static IGlobalContext GloablContext { get; set; }
+        public static IGlobalContext GlobalContext { get; set; }
     }
 }

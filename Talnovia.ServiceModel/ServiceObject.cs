@@ -46,7 +46,7 @@ namespace Talnovia.ServiceModel
                 ServiceType = typeof(TService),
                 Selector = (ctx, req) => ctx == LocalContext,
                 Factory = (ctx, req) => selector(),
-                Flags = ImplmentFlags.Singleton | ImplmentFlags.Local
+                Flags = ImplementFlags.Singleton | ImplementFlags.Local
             });
         }
 
@@ -84,7 +84,7 @@ namespace Talnovia.ServiceModel
                     extInstance.Bind(target);
                     return extInstance;
                 },
-                Flags = ImplmentFlags.AdaptContext
+                Flags = ImplementFlags.AdaptContext
             });
         }
 
