@@ -57,7 +57,7 @@ public class BaseContext : IContext
 
     public virtual IEnumerable<IServiceInfo> RequireAll(IServiceRequest request)
     {
-        return RequireRules(request).Concat(RequireParent(request));;
+        return RequireRules(request).Concat(RequireParent(request));
     }
 
     protected IEnumerable<IServiceInfo> RequireExistings(IServiceRequest request)

@@ -97,16 +97,12 @@ namespace Talnovia.ServiceModel
 
         public static void ExtendTypeBy(this IGlobalContext ctx, Type extensionType)
         {
-            #region State
             bool applied = false;
-            #endregion
 
-            #region Debug
             if (Debugger.IsAttached && extensionType.GetCustomAttribute<DebugBreakAttribute>() != null)
             {
                 Debugger.Break();
             }
-            #endregion
             int priority = extensionType.GetCustomAttributes<TypeServiceAttribute>(true)
                 .FirstOrDefault(a => a.Priority != 0)?.Priority ?? 0;
             IEnumerable<Type> typeServices = ServiceManager.TypeServices(extensionType);
@@ -150,39 +146,11 @@ namespace Talnovia.ServiceModel
                     {
                         if (isReference)
                         {
-                            
-
-                            var param = Expression.Parameter(typeof(Type), "t");
-                            
-                            selector = Expression.Lambda<TypeSelector>(Expression.AndAlso(
-                                                Expression.Not(Expression.Property(
-                                                    param,
-                                                    typeof(Type).GetMethod("get_IsValueType"))),
-                                                Expression.Call(
-                                                    Expression.ArrayIndex(
-                                                        Expression.Property(Expression.Constant(new { constr = constr }), "constr"),
-                                                        Expression.Constant(0)),
-                                                    typeof(Type).GetMethod("IsAssignableFrom",new Type[] { typeof(Type) }),
-                                                    param
-                                                    )
-                                                ),
-                                                param
-                                                );
+                            selector = t => t.IsValueType == false && constr[0].IsAssignableFrom(t);
                         }
                         else
                         {
-                            var param = Expression.Parameter(typeof(Type), "t");
-
-                            selector = Expression.Lambda<TypeSelector>(
-                                                Expression.Call(
-                                                    Expression.ArrayIndex(
-                                                        Expression.Property(Expression.Constant(new { constr = constr }), "constr"),
-                                                        Expression.Constant(0)),
-                                                    typeof(Type).GetMethod("IsAssignableFrom", new Type[] { typeof(Type) }),
-                                                    param
-                                                    ),
-                                                param
-                                                );                        
+                            selector = t => constr[0].IsAssignableFrom(t);
                         }
                         typeServiceTarget = constr[0];
                     }

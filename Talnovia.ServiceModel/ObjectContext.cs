@@ -25,7 +25,7 @@ public class ObjectContext<TObj> : BaseContext, IObjectContext<TObj> where TObj 
     {
         var localRules = base.LocalServices();
 
-        var extRules = Context.Global.ExtensionsFor(Target).SelectMany(a => ((IServiceProvider)a).LocalServices());
+        var extRules = Context.Global.ExtensionsFor(Target).SelectMany(a => a.LocalServices());
 
         return localRules.Concat(extRules);
     } 

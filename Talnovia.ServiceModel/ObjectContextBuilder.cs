@@ -7,7 +7,7 @@ public struct ObjectContextBuilder<TObj>(IContext ctx, Type targetType) where TO
 	private readonly IContext     _ctx = ctx;
 	private          Type         _targetType = targetType;
 	private          ImplementFlags _defaultFlags =
-		typeof(TObj) == typeof(Type) ? ImplementFlags.Static : 0;
+		typeof(TObj) == typeof(Type) ? ImplementFlags.Static : ImplementFlags.None;
 
 	public ObjectContextBuilder(IContext ctx): this(ctx, typeof(TObj))
 	{

@@ -9,7 +9,7 @@ public class ServiceProviderContext: UserContext
     }
     protected override bool CanCache(IServiceRequest request, IServiceInfo info)
     {
-        if ((info?.Context) == this)
+        if (info?.Context == this)
             return false;
         return base.CanCache(request, info);
     }
