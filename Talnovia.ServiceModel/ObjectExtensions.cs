@@ -76,8 +76,7 @@ namespace Talnovia.ServiceModel
         /// <param name="obj">The object to distinguish.</param>
         /// <param name="serviceType">The type that object must be.</param>
         /// <param name="flags">Specifying how to retrieve the service.</param>
-        /// <returns>The service object.
-        /// Service providing implemention info can be retrieved from <see cref="IServicedObject.ProvidingService"/></returns>
+        /// <returns>The service object.</returns>
         public static object Require(this object obj, Type serviceType, RequireFlags flags = RequireFlags.None)
         {
             if (obj == null)

@@ -10,7 +10,7 @@ namespace Talnovia.ServiceModel
     public static class ServiceProviderExtensions
     {
         /// <summary>
-        /// Provides type specifying for <see cref="IServiceProvider.Require(System.Type,RequireFlags)"/>.
+        /// Provides type specifying for <see cref="Require(IServiceProvider, Type, RequireFlags)"/>.
         /// </summary>
         /// <param name="provider">The service provider.</param>
         /// <param name="flags">Specifying how to retrieve the service.</param>
@@ -32,7 +32,7 @@ namespace Talnovia.ServiceModel
         }
 
         /// <summary>
-        /// Provides type specifying and service object checking for <see cref="IServiceProvider.Require(System.Type,RequireFlags)"/>.
+        /// Provides type specifying and service object checking for <see cref="Require(IServiceProvider, Type, RequireFlags)"/>.
         /// </summary>
         /// <param name="provider">The service provider.</param>
         /// <param name="result">The service object returned.</param>
